@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace Dratavo.Media.Common.Android
+{
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
+	public partial class Resource
+	{
+		
+		public partial class Styleable
+		{
+			
+			private Styleable()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Dratavo.Media.Calralia.Common.Configurations
+{
+    public interface ICalraliaConfiguration
+    {
+        string TrackingId { get; }
+    }
+}
