@@ -29,6 +29,16 @@ namespace Dratavo.Media.Common.Ads
 		/// <summary>Below the fold Ad View</summary>
 		BTF,
 		/// <summary>Interstitial Ad View</summary>
-		INT
+		INT,
+		/// <summary>First MPU Ad View</summary>
+		Mpu1,
+		/// <summary>Second MPU Ad View</summary>
+		Mpu2,
+		/// <summary>Body Ad View</summary>
+		Body,
+		/// <summary>Leaderboard Ad View</summary>
+		Leaderboard,
+		/// <summary>Interstitial Ad</summary>
+		Interstitial
 	}
 }

@@ -1,0 +1,9 @@
+namespace Dratavo.Media.Common.Ads
+{
+    /// <summary>
+    /// An ad manager that paces interstitials.
+    /// </summary>
+    public interface IAdManager
+    {
+    }
+}
