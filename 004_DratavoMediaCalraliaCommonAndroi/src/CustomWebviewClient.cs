@@ -2,7 +2,7 @@ using Android.Content;
 using Android.Webkit;
 using Dratavo.Media.Common;
 using Android.Net;
-using BaseLibrary;
+using static Dratavo.Media.Common.Library;
 
 namespace Dratavo.Media.Calralia.Common.Android
 {

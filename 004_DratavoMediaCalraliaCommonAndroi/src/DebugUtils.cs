@@ -111,10 +111,10 @@ namespace Dratavo.Media.Calralia.Common.Android
             // run for every call, including when debug mode is turned off.
             ThreadPool.QueueUserWorkItem(new WaitCallback(o =>
             {
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperCssUrl, BaseLibrary.LocalCssDevFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalCssUrl, BaseLibrary.GlobalCssDevFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperJsUrl, BaseLibrary.LocalJsDevFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalJsUrl, BaseLibrary.GlobalJsDevFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.DeveloperCssUrl, Library.LocalCssDevFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalCssUrl, Library.GlobalCssDevFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.DeveloperJsUrl, Library.LocalJsDevFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalJsUrl, Library.GlobalJsDevFileName);
             }));
 
         }

@@ -92,7 +92,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 
         void InitializePageCache()
         {
-            PageCache.Initialize(BaseLibrary.Configuration);
+            PageCache.Initialize(Library.Configuration);
 
             var favorites = PageCache.GetSavedPages();
             // The saved list is reversed so the most recently saved pages come first. Reverse runs
@@ -117,7 +117,7 @@ namespace Dratavo.Media.Calralia.Common.Android
             {
                 var page = favorites[i];
 
-                var pageUrl = APIHelper.GetPageUrl(BaseLibrary.Configuration.Game, page.title);
+                var pageUrl = APIHelper.GetPageUrl(Library.Configuration.Game, page.title);
 
                 var navItem = new NavigationFavoritePageItem()
                 {
@@ -154,19 +154,19 @@ namespace Dratavo.Media.Calralia.Common.Android
 
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
             {
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.CustomCssUrl, BaseLibrary.LocalCssFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.GlobalCssUrl, BaseLibrary.GlobalCssFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.CustomJsUrl, BaseLibrary.LocalJsFileName);
-                APIHelper.DownloadJsCss(BaseLibrary.Configuration.GlobalJsUrl, BaseLibrary.GlobalJsFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.CustomCssUrl, Library.LocalCssFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.GlobalCssUrl, Library.GlobalCssFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.CustomJsUrl, Library.LocalJsFileName);
+                APIHelper.DownloadJsCss(Library.Configuration.GlobalJsUrl, Library.GlobalJsFileName);
 
                 // Developer variants of the same four files are fetched only while debug mode is
                 // on. Debug mode is toggled by the long-press gesture below.
                 if (DebugUtils.IsDebugMode(this))
                 {
-                    APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperCssUrl, BaseLibrary.LocalCssDevFileName);
-                    APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalCssUrl, BaseLibrary.GlobalCssDevFileName);
-                    APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperJsUrl, BaseLibrary.LocalJsDevFileName);
-                    APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalJsUrl, BaseLibrary.GlobalJsDevFileName);
+                    APIHelper.DownloadJsCss(Library.Configuration.DeveloperCssUrl, Library.LocalCssDevFileName);
+                    APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalCssUrl, Library.GlobalCssDevFileName);
+                    APIHelper.DownloadJsCss(Library.Configuration.DeveloperJsUrl, Library.LocalJsDevFileName);
+                    APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalJsUrl, Library.GlobalJsDevFileName);
                 }
             });
         }
@@ -249,7 +249,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                         // Writes the static field from a pool thread. The callback is then posted
                         // to the UI thread, so OnHomePageResponseReceived reads the value after
                         // the write.
-                        var success = APIHelper.GetHomePageResponse(BaseLibrary.Configuration.HomeJsonUrl, out HomePageResponse);
+                        var success = APIHelper.GetHomePageResponse(Library.Configuration.HomeJsonUrl, out HomePageResponse);
                         RunOnUiThread(() =>
                         {
                             OnHomePageResponseReceived(success);
@@ -392,7 +392,7 @@ namespace Dratavo.Media.Calralia.Common.Android
             {
                 // The URL is rebuilt from the title using the configured game, not taken from the
                 // stored PageUrl.
-                var fullUrl = APIHelper.GetPageUrl(BaseLibrary.Configuration.Game, item.Title);
+                var fullUrl = APIHelper.GetPageUrl(Library.Configuration.Game, item.Title);
 
                 var intent = new Intent(this, typeof(PageActivity));
                 intent.PutExtra(PageActivity.KeyPageUrl, fullUrl);

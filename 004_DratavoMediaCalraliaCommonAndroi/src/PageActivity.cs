@@ -122,7 +122,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 AdManager.Instance.Initialize("http://cdn.wikihost.example/mobile/wiki/AdConfig.json");
             });
 
-            AnalyticsHelper.Initialize(BaseLibrary.Configuration.TrackingId);
+            AnalyticsHelper.Initialize(Library.Configuration.TrackingId);
             #endregion
 
             // The orientation stays locked to portrait during the first home load, and is released
@@ -146,7 +146,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 			_coordinatorLayout.Visibility = ViewStates.Gone;
 
 
-            var title = BaseLibrary.Configuration.Title;
+            var title = Library.Configuration.Title;
 
             var disconnectedTitle = FindViewById<TextView>(Resource.Id.disconnectedTitle);
             disconnectedTitle.Text = title + " needs an internet connection to get started.";
@@ -172,7 +172,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 try
                 {
                     var pageName = Intent.Data.PathSegments[0];
-                    var fullUrl = APIHelper.GetPageUrl(BaseLibrary.Configuration.Game, pageName);
+                    var fullUrl = APIHelper.GetPageUrl(Library.Configuration.Game, pageName);
 
                     var intent = new Intent(this, typeof(PageActivity));
                     intent.PutExtra(PageActivity.KeyPageUrl, fullUrl);

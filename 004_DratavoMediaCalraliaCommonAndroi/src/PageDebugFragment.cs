@@ -211,7 +211,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 				var shareIntent = new Intent(Intent.ActionSend);
 				shareIntent.SetType("text/plain");
 				shareIntent.PutExtra(Intent.ExtraText, _pageUrl);
-				shareIntent.PutExtra(Intent.ExtraSubject, Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(BaseLibrary.Configuration.Game.ToLower()) + " " + _page.title);
+				shareIntent.PutExtra(Intent.ExtraSubject, Thread.CurrentThread.CurrentCulture.TextInfo.ToTitleCase(Library.Configuration.Game.ToLower()) + " " + _page.title);
 				StartActivity(Intent.CreateChooser(shareIntent, "Share page to..."));
 
 				return true;
@@ -286,10 +286,10 @@ namespace Dratavo.Media.Calralia.Common.Android
 				}
 
 				ThreadPool.QueueUserWorkItem((o) => {
-					APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperCssUrl, BaseLibrary.LocalCssDevFileName);
-					APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalCssUrl, BaseLibrary.GlobalCssDevFileName);
-					APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperJsUrl, BaseLibrary.LocalJsDevFileName);
-					APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalJsUrl, BaseLibrary.GlobalJsDevFileName);
+					APIHelper.DownloadJsCss(Library.Configuration.DeveloperCssUrl, Library.LocalCssDevFileName);
+					APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalCssUrl, Library.GlobalCssDevFileName);
+					APIHelper.DownloadJsCss(Library.Configuration.DeveloperJsUrl, Library.LocalJsDevFileName);
+					APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalJsUrl, Library.GlobalJsDevFileName);
 
 					if(Activity != null)
 					{
@@ -312,16 +312,16 @@ namespace Dratavo.Media.Calralia.Common.Android
 				return;
 
 			PageActivity.SupportActionBar.Title = _page.title;
-			var localCssFile = BaseLibrary.LocalCssFileName;
-			var globalCssFile = BaseLibrary.GlobalCssFileName;
-			var localJsFile = BaseLibrary.LocalJsFileName;
-			var globalJsFile = BaseLibrary.GlobalJsFileName;
+			var localCssFile = Library.LocalCssFileName;
+			var globalCssFile = Library.GlobalCssFileName;
+			var localJsFile = Library.LocalJsFileName;
+			var globalJsFile = Library.GlobalJsFileName;
 			if(DebugUtils.IsDebugMode(Activity))
 			{
-				localCssFile = BaseLibrary.LocalCssDevFileName;
-				globalCssFile = BaseLibrary.GlobalCssDevFileName;
-				localJsFile = BaseLibrary.LocalJsDevFileName;
-				globalJsFile = BaseLibrary.GlobalJsDevFileName;
+				localCssFile = Library.LocalCssDevFileName;
+				globalCssFile = Library.GlobalCssDevFileName;
+				localJsFile = Library.LocalJsDevFileName;
+				globalJsFile = Library.GlobalJsDevFileName;
 			}
 			var sb = new StringBuilder();
 			sb.Append("<html><head><meta http-equiv='Content-Type' content='text/html' charset='utf-8' />");
@@ -341,7 +341,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 			Activity.InvalidateOptionsMenu();
 			_webView.SetWebViewClient(new CustomWebViewClient(Activity, _page.title));
 			_webView.LoadDataWithBaseURL("file:///" + FileSystem.Current.LocalStorage.Path + "/", sb.ToString(), "text/html", "utf-8", null);
-			_webView.LoadUrl(string.Format("javascript: var currentWikiDomain = '" + BaseLibrary.Configuration.Game + "';"));
+			_webView.LoadUrl(string.Format("javascript: var currentWikiDomain = '" + Library.Configuration.Game + "';"));
 
 			_pageLoaded = true;
 			AnalyticsHelper.TrackView("Page/" + _page.title);

@@ -299,7 +299,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 				sendIntent.SetAction(Intent.ActionSend);
 				sendIntent.SetType("text/plain");
 				sendIntent.PutExtra(Intent.ExtraText, _pageUrl);
-				sendIntent.PutExtra(Intent.ExtraSubject, $"{AndroidUtils.ToTitleCase(BaseLibrary.Configuration.Game)} {_page.title}");
+				sendIntent.PutExtra(Intent.ExtraSubject, $"{AndroidUtils.ToTitleCase(Library.Configuration.Game)} {_page.title}");
 
 				StartActivity(Intent.CreateChooser(sendIntent, "Share page to..."));
 				
@@ -392,17 +392,17 @@ namespace Dratavo.Media.Calralia.Common.Android
 			    PageActivity.SupportActionBar.Title = _page.title;
 			}
 
-			var localCssName = BaseLibrary.LocalCssFileName;
-			var globalCssName = BaseLibrary.GlobalCssFileName;
-			var localJsName = BaseLibrary.LocalJsFileName;
-			var globalJsName = BaseLibrary.GlobalJsFileName;
+			var localCssName = Library.LocalCssFileName;
+			var globalCssName = Library.GlobalCssFileName;
+			var localJsName = Library.LocalJsFileName;
+			var globalJsName = Library.GlobalJsFileName;
 
           if (DebugUtils.IsDebugMode(Activity))
           {
-              localCssName = BaseLibrary.LocalCssDevFileName;
-              globalCssName = BaseLibrary.GlobalCssDevFileName;
-              localJsName = BaseLibrary.LocalJsDevFileName;
-              globalJsName = BaseLibrary.GlobalJsDevFileName;
+              localCssName = Library.LocalCssDevFileName;
+              globalCssName = Library.GlobalCssDevFileName;
+              localJsName = Library.LocalJsDevFileName;
+              globalJsName = Library.GlobalJsDevFileName;
           }
 
           var sb = new StringBuilder();
@@ -428,7 +428,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 
             _webView.SetWebViewClient(new CustomWebViewClient(Activity, _page.title, this));
 			_webView.LoadDataWithBaseURL("file:///" + FileSystem.Current.LocalStorage.Path + "/", sb.ToString(), "text/html", "utf-8", null);
-			_webView.LoadUrl(string.Format($"javascript: var currentWikiDomain = '{BaseLibrary.Configuration.Game}';"));
+			_webView.LoadUrl(string.Format($"javascript: var currentWikiDomain = '{Library.Configuration.Game}';"));
 
 			_pageLoaded = true;
 

@@ -71,10 +71,10 @@ namespace Dratavo.Media.Calralia.Common.Android
 			{
 				actionRefresh.Click += (sender, e) => {
 					ThreadPool.QueueUserWorkItem((o) => {
-						APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperCssUrl, BaseLibrary.LocalCssDevFileName);
-						APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalCssUrl, BaseLibrary.GlobalCssDevFileName);
-						APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperJsUrl, BaseLibrary.LocalJsDevFileName);
-						APIHelper.DownloadJsCss(BaseLibrary.Configuration.DeveloperGlobalJsUrl, BaseLibrary.GlobalJsDevFileName);
+						APIHelper.DownloadJsCss(Library.Configuration.DeveloperCssUrl, Library.LocalCssDevFileName);
+						APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalCssUrl, Library.GlobalCssDevFileName);
+						APIHelper.DownloadJsCss(Library.Configuration.DeveloperJsUrl, Library.LocalJsDevFileName);
+						APIHelper.DownloadJsCss(Library.Configuration.DeveloperGlobalJsUrl, Library.GlobalJsDevFileName);
 
 						if(Activity != null)
 						{
@@ -117,16 +117,16 @@ namespace Dratavo.Media.Calralia.Common.Android
 
 		private void LoadPage()
 		{
-			var localCssFile = BaseLibrary.LocalCssFileName;
-			var globalCssFile = BaseLibrary.GlobalCssFileName;
-			var localJsFile = BaseLibrary.LocalJsFileName;
-			var globalJsFile = BaseLibrary.GlobalJsFileName;
+			var localCssFile = Library.LocalCssFileName;
+			var globalCssFile = Library.GlobalCssFileName;
+			var localJsFile = Library.LocalJsFileName;
+			var globalJsFile = Library.GlobalJsFileName;
 			if(DebugUtils.IsDebugMode(Activity))
 			{
-				localCssFile = BaseLibrary.LocalCssDevFileName;
-				globalCssFile = BaseLibrary.GlobalCssDevFileName;
-				localJsFile = BaseLibrary.LocalJsDevFileName;
-				globalJsFile = BaseLibrary.GlobalJsDevFileName;
+				localCssFile = Library.LocalCssDevFileName;
+				globalCssFile = Library.GlobalCssDevFileName;
+				localJsFile = Library.LocalJsDevFileName;
+				globalJsFile = Library.GlobalJsDevFileName;
 			}
 			var sb = new StringBuilder();
 			sb.Append("<html><head><meta http-equiv='Content-Type' content='text/html' charset='utf-8' />");

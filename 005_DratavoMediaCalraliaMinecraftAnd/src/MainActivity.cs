@@ -1,5 +1,6 @@
 using Android.App;
 using Dratavo.Media.Calralia.Common;
+using Dratavo.Media.Common;
 using Dratavo.Media.Calralia.Common.Android;
 
 namespace Dratavo.Media.Calralia.Minecraft.Android
@@ -15,7 +16,7 @@ namespace Dratavo.Media.Calralia.Minecraft.Android
 		{
 			// Configuration is assigned before base.OnCreate so the shared home screen reads this
 			// wiki's settings rather than an unset or earlier value.
-			BaseLibrary.Configuration = new MinecraftConfiguration();
+			Library.Configuration = new MinecraftConfiguration();
 			
 			base.OnCreate(savedInstanceState);
 		}

@@ -1,6 +1,7 @@
 using Android.App;
 using Android.OS;
 using Dratavo.Media.Calralia.Common;
+using Dratavo.Media.Common;
 using Dratavo.Media.Calralia.Common.Android;
 using PCLStorage;
 
@@ -19,7 +20,7 @@ namespace Dratavo.Media.Calralia.Terraria.Android
 		protected override void OnCreate( Bundle savedInstanceState ) {
 			// The configuration is set before base.OnCreate because the shared home activity's
 			// setup can read it; swapping the order would initialise with no game settings.
-			BaseLibrary.Configuration = new TerrariaConfiguration();
+			Library.Configuration = new TerrariaConfiguration();
 			base.OnCreate( savedInstanceState );
 		}
 	}
