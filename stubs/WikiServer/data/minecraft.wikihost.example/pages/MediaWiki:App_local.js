@@ -1,0 +1,2 @@
+/* minecraft wiki app script */
+var wikiName = 'minecraft';

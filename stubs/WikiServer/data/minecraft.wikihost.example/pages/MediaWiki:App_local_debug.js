@@ -1,0 +1,3 @@
+/* minecraft wiki app script (debug) */
+var wikiName = 'minecraft';
+console.log('debug script of ' + wikiName);

@@ -1,0 +1,10 @@
+/* Shared wiki app script (debug): reports to the app through prompt(). */
+function scrollAnchor(anchor) {
+  console.log("scrollAnchor " + anchor);
+  var target = document.getElementById(anchor);
+  if (target) prompt('scroll', Math.round(target.getBoundingClientRect().top + window.pageYOffset));
+}
+document.addEventListener('click', function (event) {
+  var table = event.target.closest('table');
+  if (table && !event.target.closest('a')) prompt('table', table.outerHTML);
+});

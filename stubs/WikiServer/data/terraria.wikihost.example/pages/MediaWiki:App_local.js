@@ -1,0 +1,2 @@
+/* terraria wiki app script */
+var wikiName = 'terraria';

@@ -1,0 +1,3 @@
+/* terraria wiki app script (debug) */
+var wikiName = 'terraria';
+console.log('debug script of ' + wikiName);
