@@ -22,6 +22,8 @@ namespace Dratavo.Media.Calralia.Common.Android
     /// </summary>
     public static class DebugUtils
     {
+        public enum DebugMode { Debug = 1, Ads = 2 }
+
         /// <summary>
         /// Null context or a failed preference read both give false, so callers never have to
         /// handle an exception.
@@ -74,11 +76,11 @@ namespace Dratavo.Media.Calralia.Common.Android
         /// 1 toggles between 0 and 1; 2 sets ad debug mode; other values change nothing but still
         /// trigger the download.
         /// </summary>
-        public static void SetDebugMode(Context context, int debugMode)
+        public static void SetDebugMode(Context context, DebugMode debugMode = DebugMode.Debug)
         {
             ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(context);
 
-            if (debugMode == 1)
+            if (debugMode == DebugMode.Debug)
             {
                 // switching debug
                 int currentDebug = prefs.GetInt("debugMode", 0);
@@ -97,7 +99,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                     Toast.MakeText(context, "Debug mode disabled.", ToastLength.Short).Show();
                 }
             }
-            else if (debugMode == 2)
+            else if (debugMode == DebugMode.Ads)
             {
                 prefs.Edit().PutInt("debugMode", 2).Commit();
                 Toast.MakeText(context, "Ad debug mode enabled.", ToastLength.Short).Show();

@@ -16,7 +16,6 @@ using Android.Text.Method;
 using Android.Graphics;
 using Android.Text.Style;
 using Dratavo.Media.Common;
-using Dratavo.Media.Calralia.Common.Android.Extensions;
 using Dratavo.Media.Common.Android.Extensions;
 
 namespace Dratavo.Media.Calralia.Common.Android

@@ -22,7 +22,6 @@ using Android.Widget;
 
 using Dratavo.Media.Common;
 using Dratavo.Media.Common.Android;
-using Dratavo.Media.Common.Android.Animations;
 using Dratavo.Media.Calralia.Common.Models;
 using Java.Lang;
 

@@ -6,6 +6,7 @@ using Dratavo.Media.Common.AdPartnerConfig;
 using Xamarin.Facebook.Ads;
 using Dratavo.Media.Common.Ads;
 using Dratavo.Media.Common.Android.Ads;
+using FacebookConfig = Dratavo.Media.Common.AdPartnerConfig.FacebookConfig;
 
 namespace Dratavo.Media.Common.Android.Ads
 {
