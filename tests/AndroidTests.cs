@@ -19,6 +19,7 @@ using Dratavo.Media.Calralia.Common.Android;
 using Dratavo.Media.Common.Ads;
 using Dratavo.Media.Common.Android;
 using Dratavo.Media.Common.Android.Ads;
+using Dratavo.Media.Common.Android.Extensions;
 using Dratavo.Media.Common.Android.Views;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -33,6 +34,7 @@ namespace AndroidTestRes
     public class Resource
     {
         public class Layout { public const int test_ad = 0x7f03ff00, test_views = 0x7f03ff01, test_stat = 0x7f03ff02; }
+        public class Drawable { public const int test_error = 0x7f02ff00; }
         public class Id { public const int statTitleText = 0x7f06ff00, statValueText = 0x7f06ff01, nativeTitle = 0x7f06ff02, nativeIcon = 0x7f06ff03; }
     }
 
@@ -319,6 +321,28 @@ public class AndroidTests : IDisposable
         Assert.Contains("drawer open: start", Lines());
         Device.Menu("home");
         Assert.Equal(new[] { "opened", "closed" }, events);
+    }
+
+    [Fact]
+    public void PicassoShortcutsShowDownloadOrErrorResource()
+    {
+        var activity = Show(a => new LinearLayout(a));
+        ImageView Image(int id)
+        {
+            var view = new ImageView(activity) { Id = id };
+            ((ViewGroup)activity.FindViewById(global::Android.Resource.Id.Content)).AddView(view);
+            return view;
+        }
+        var image = "http://cdn.wikihost.example/mobile/wiki/AdConfig.json";
+        activity.RunOnUiThread(() =>
+        {
+            Image(R.Id.nativeTitle).CenterCropFit(image);
+            Image(R.Id.nativeIcon).CenterInsideFitWithError(R.Drawable.test_error, image + ".missing");
+        });
+        Device.WaitIdle();
+        var screen = Lines();
+        Assert.Contains("view nativeTitle: " + image, screen);
+        Assert.Contains("view nativeIcon: test_error", screen);
     }
 
     [Fact]
