@@ -164,13 +164,15 @@ namespace AndroidStub
 
         public static void Type(string idName, string text) => Act(() =>
         {
-            var box = Need(idName) as TextView ?? throw new InvalidOperationException(idName + " is no text box");
+            var box = TextBox(idName);
             Host.Keyboard = true;
             box.Text = text;
         });
 
-        public static void Enter(string idName) => Act(() =>
-            (Need(idName) as TextView ?? throw new InvalidOperationException(idName + " is no text box")).PressActionKey());
+        public static void Enter(string idName) => Act(() => TextBox(idName).PressActionKey());
+
+        static TextView TextBox(string idName) =>
+            Need(idName) as TextView ?? throw new InvalidOperationException(idName + " is no text box");
 
         public static void Link(string url) => Act(() =>
         {

@@ -57,12 +57,13 @@ static class Program
             case "tap":
             case "longtap":
                 int? n = int.TryParse(more, out var i) ? i : (int?)null;
-                if (Device.Find(n == null ? rest : two[0]) == null && word[0] == "tap")
+                var id = n == null ? rest : two[0];
+                if (Device.Find(id) == null && word[0] == "tap")
                     Device.TapButton(rest);
                 else if (word[0] == "tap")
-                    Device.Tap(n == null ? rest : two[0], n);
+                    Device.Tap(id, n);
                 else
-                    Device.LongTap(n == null ? rest : two[0], n);
+                    Device.LongTap(id, n);
                 break;
             case "menu": Device.Menu(rest); break;
             case "type": Device.Type(two[0], more ?? ""); break;
