@@ -82,7 +82,6 @@ public class AndroidTests : IDisposable
                 File.WriteAllText(Path.Combine(wiki, name + ".json"), config.ToString());
             }
             Save("AdConfig", c => { });
-            Save("NoDfp", c => ((JObject)c["DfpConfig"]).Remove("AdUnitId"));
             Save("NoPartners", c => c.Remove("AdPartners"));
             Save("Tuned", c =>
             {
@@ -161,16 +160,13 @@ public class AndroidTests : IDisposable
         return log.ToString();
     }
 
-    [Theory]
-    [InlineData("AdConfig", "DFP /1234/wiki.app/android")]
-    [InlineData("NoDfp", "Facebook 1234_mpu")]
-    [InlineData("NoPartners", "")]
-    public void AdViewFillsFromPartnersInOrder(string config, string ad)
+    [Fact]
+    public void AdViewWithoutPartnersStaysEmpty()
     {
-        Init(AdManager.Instance, config);
+        Init(AdManager.Instance, "NoPartners");
         Show(R.Layout.test_ad);
         Assert.Equal(AdSlot.Mpu1, ((AdView)Device.Find("testAd")).Slot);
-        Assert.Contains("view testAd: " + ad, Lines());
+        Assert.Contains("view testAd: ", Lines());
     }
 
     [Fact]

@@ -248,10 +248,11 @@ public class AppTests : IDisposable
         Start();
 
         Assert.Contains("activity: " + typeof(SearchActivity).FullName, Do(() => Device.Menu("actionSearch")));
-        Device.Type("searchText", "creep");
+        Device.Type("searchText", "redstone");
         var screen = Do(() => Device.Enter("searchText"));
         Assert.Contains("item recyclerView[0]: http://minecraft.calralia.com/images/Crafting_Table.png | Crafting Table", screen);
         Assert.Contains("item recyclerView[1]: http://minecraft.calralia.com/images/Creeper.png | Creeper", screen);
+        Assert.Contains("item recyclerView[2]: Redstone" + Environment.NewLine, screen);
         Assert.Contains("web heading: Creeper", Do(() => Device.Tap("recyclerView", 1)));
     }
 

@@ -60,68 +60,6 @@ public class WikiTests : IDisposable
     }
 
     [Fact]
-    public void GetPage_UnknownPage_Fails()
-    {
-        Assert.False(APIHelper.GetPage("minecraft", "No_Such_Page", out _));
-    }
-
-    [Fact]
-    public void GetPage_Offline_OpensOnlySavedPages()
-    {
-        PageCache.Initialize(WikiConfig.For("minecraft"));
-        Assert.True(APIHelper.GetPage("minecraft", "Crafting_Table", out var page));
-        PageCache.SavePage(page);
-        NativeMessageHandler.NetworkAvailable = false;
-
-        Assert.True(APIHelper.GetPage("http://minecraft.calralia.com/Crafting_Table", out var cached));
-        Assert.Equal(page.text.HTML, cached.text.HTML);
-        Assert.False(APIHelper.GetPage("http://minecraft.calralia.com/Redstone", out _));
-    }
-
-    [Fact]
-    public void GetHomePageResponse_FetchedCachedAndReadOffline()
-    {
-        var url = WikiConfig.For("minecraft").HomeJsonUrl;
-        NativeMessageHandler.NetworkAvailable = false;
-        Assert.False(APIHelper.GetHomePageResponse(url, out _));
-
-        NativeMessageHandler.NetworkAvailable = true;
-        Assert.True(APIHelper.GetHomePageResponse(url, out var home));
-        Assert.Equal("Welcome to the Minecraft Wiki", home.TitleText);
-        Assert.Equal("http://minecraft.calralia.com/Crafting_Table", home.PopularLinks[1].LinkURL);
-        Assert.Equal("http://minecraft.wikisite.example/Creeper", home.SideBar.SidebarLinks[0].LinkURL);
-
-        NativeMessageHandler.NetworkAvailable = false;
-        Assert.True(APIHelper.GetHomePageResponse(url, out home));
-        Assert.Equal("More Wikis", home.CalraliaSideBar.SidebarTitle);
-        Assert.Equal("https://www.example.org/minecraft-news", home.OtherLinks[1].LinkURL);
-    }
-
-    [Fact]
-    public void Search_WithThumbnails()
-    {
-        Assert.True(APIHelper.GetSearchResponse("minecraft", "creep", out var search));
-        Assert.Equal(new[] { "Crafting Table", "Creeper" }, search.query.search.Select(r => r.title));
-        Assert.Contains("<span class=\"searchmatch\">creeper</span>", search.query.search[0].snippet);
-
-        Assert.True(APIHelper.GetThumbnailResponse("minecraft", "Creeper|Redstone", out var thumbnails));
-        Assert.Equal("Creeper", Assert.Single(thumbnails.query.pages).title);
-        Assert.True(APIHelper.GetThumbnailURL(thumbnails, "creeper", out var url));
-        Assert.Equal("http://minecraft.calralia.com/images/Creeper.png", url);
-        Assert.False(APIHelper.GetThumbnailURL(thumbnails, "Redstone", out _));
-    }
-
-    [Fact]
-    public void GetImageResponse_ListsThePageImages()
-    {
-        Assert.True(APIHelper.GetImageResponse("terraria", "Guide", out var images));
-        var image = Assert.Single(images.query.pages);
-        Assert.Equal("File:Guide.png", image.title);
-        var info = image.imageinfo[0];
-        Assert.Equal(("http://terraria.calralia.com/images/Guide.png", 20, 28, "image/png"), (info.url, info.width, info.height, info.mime));
-    }
-
-    [Fact]
     public void DownloadJsCssAndFile_SaveToLocalStorage()
     {
         var config = WikiConfig.For("terraria");

@@ -227,14 +227,13 @@ namespace Android.App
 
         public void Show() => Host.OnUi(() => Host.Show(this));
         public void Dismiss() => Host.OnUi(() => Host.Dismiss(this));
-        public void Cancel() => Dismiss();
     }
 
     public class AlertDialog : Dialog
     {
         string _title, _message;
-        readonly List<(string Label, int Which, EventHandler<DialogClickEventArgs> Handler)> _buttons =
-            new List<(string, int, EventHandler<DialogClickEventArgs>)>();
+        readonly List<(string Label, EventHandler<DialogClickEventArgs> Handler)> _buttons =
+            new List<(string, EventHandler<DialogClickEventArgs>)>();
 
         AlertDialog(Context context) : base(context) { }
 
@@ -246,7 +245,7 @@ namespace Android.App
             var button = _buttons.FirstOrDefault(b => b.Label == label);
             if (button.Label == null)
                 return false;
-            button.Handler?.Invoke(this, new DialogClickEventArgs(button.Which));
+            button.Handler?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
             return true;
         }
@@ -262,7 +261,7 @@ namespace Android.App
             public Builder SetCancelable(bool cancelable) { _dialog.Cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
             {
-                _dialog._buttons.Add((text, -1, handler));
+                _dialog._buttons.Add((text, handler));
                 return this;
             }
 

@@ -26,7 +26,6 @@ namespace Android.Content
         public virtual PackageManager PackageManager => PackageManager.Instance;
 
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => Table.Obtain(set, attrs);
-        public string GetString(int resId) => Resources.GetString(resId);
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -103,14 +102,11 @@ namespace Android.Content
 
     public interface IDialogInterface
     {
-        void Cancel();
         void Dismiss();
     }
 
     public class DialogClickEventArgs : EventArgs
     {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
     }
 
     public interface ISharedPreferences
@@ -256,12 +252,6 @@ namespace Android.OS
         {
             if (!UiThread.IsCurrent)
                 throw new Java.Lang.RuntimeException("Can't create handler inside thread that has not called Looper.prepare()");
-        }
-
-        public bool Post(Action action)
-        {
-            UiThread.Post(action);
-            return true;
         }
 
         public bool PostDelayed(Action action, long delayMillis)

@@ -38,16 +38,6 @@ namespace AndroidStub
             set => NativeMessageHandler.NetworkAvailable = value;
         }
 
-        public static IReadOnlyList<string> Toasts
-        {
-            get { lock (Host.Toasts) return Host.Toasts.ToList(); }
-        }
-
-        public static IReadOnlyList<Intent> OutsideIntents
-        {
-            get { lock (Host.Outside) return Host.Outside.ToList(); }
-        }
-
         public static void Reset()
         {
             try { WaitIdle(5000); }
@@ -201,7 +191,7 @@ namespace AndroidStub
             if (dialog != null)
             {
                 if (dialog.Cancelable)
-                    dialog.Cancel();
+                    dialog.Dismiss();
             }
             else if ((activity as AppCompatActivity)?.Mode != null)
                 ((AppCompatActivity)activity).Mode.Finish();

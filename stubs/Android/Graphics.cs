@@ -13,8 +13,6 @@ namespace Android.Graphics
         public Color(int argb) { _argb = argb; }
 
         public int ToArgb() => _argb;
-
-        public static implicit operator int(Color color) => color._argb;
     }
 
     public sealed class Rect : Java.Lang.Object

@@ -31,7 +31,6 @@ namespace Java.IO
 {
     public class File : Java.Lang.Object
     {
-        public File(string path) { AbsolutePath = System.IO.Path.GetFullPath(path); }
         public string AbsolutePath { get; }
     }
 }

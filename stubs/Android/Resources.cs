@@ -339,9 +339,6 @@ namespace AndroidStub
         public XmlAttrs(XElement element) { _attrs = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToList(); }
 
         public string this[string name] => GetAttributeValue(null, name);
-        public int AttributeCount => _attrs.Count;
-        public string GetAttributeName(int index) => _attrs[index].Name.LocalName;
-        public string GetAttributeValue(int index) => _attrs[index].Value;
         public string GetAttributeValue(string namespaceURI, string name) =>
             _attrs.FirstOrDefault(a => a.Name.LocalName == name && (namespaceURI == null || a.Name.NamespaceName == namespaceURI))?.Value;
     }
@@ -351,9 +348,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceURI, string name);
     }
 

@@ -20,8 +20,6 @@ namespace Android.Support.V7.Widget
     {
         internal string NavIcon;
 
-        public Toolbar(Context context) : base(context) { }
-
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             var a = attrs as XmlAttrs;
@@ -39,7 +37,7 @@ namespace Android.Support.V7.Widget
 
         internal bool ClickNavigation()
         {
-            NavigationClick?.Invoke(this, new NavigationClickEventArgs(this));
+            NavigationClick?.Invoke(this, new NavigationClickEventArgs());
             return NavigationClick != null;
         }
 
@@ -47,8 +45,6 @@ namespace Android.Support.V7.Widget
 
         public class NavigationClickEventArgs : EventArgs
         {
-            public NavigationClickEventArgs(View v) { V = v; }
-            public View V { get; }
         }
     }
 
@@ -61,7 +57,6 @@ namespace Android.Support.V7.Widget
         LayoutManager _layout;
         bool _layoutPosted;
 
-        public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public bool HasFixedSize { get; set; }
@@ -188,7 +183,6 @@ namespace Android.Support.V4.Widget
         readonly List<IDrawerListener> _listeners = new List<IDrawerListener>();
         readonly List<View> _open = new List<View>();
 
-        public DrawerLayout(Context context) : base(context) { }
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public void AddDrawerListener(IDrawerListener listener) => _listeners.Add(listener);
@@ -242,8 +236,6 @@ namespace Android.Support.V4.Widget
         {
             void OnDrawerClosed(View drawerView);
             void OnDrawerOpened(View drawerView);
-            void OnDrawerSlide(View drawerView, float slideOffset);
-            void OnDrawerStateChanged(int newState);
         }
     }
 
@@ -336,8 +328,7 @@ namespace Android.Support.V4.View
 
     public abstract class ActionProvider : Java.Lang.Object
     {
-        protected ActionProvider(Context context) { Context = context; }
-        public Context Context { get; }
+        protected ActionProvider(Context context) { }
         public abstract View OnCreateActionView();
     }
 

@@ -270,25 +270,19 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        MotionEvent(MotionEventActions action, float x) { Action = action; _x = x; }
+        MotionEvent(MotionEventActions action) { Action = action; }
 
-        readonly float _x;
-
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaState metaState) => new MotionEvent(action, x);
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaState metaState) => new MotionEvent(action);
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int ActionIndex => ((int)Action & 0xff00) >> 8;
         public int PointerCount => 1;
-        public float GetX() => _x;
     }
 
 }
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
-
     [Flags]
     public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
 
@@ -331,9 +325,6 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text) { Text = text; }
-
-        public IEnumerable<char> Text { get; }
     }
 }
 

@@ -34,7 +34,6 @@ namespace Android.Webkit
         internal readonly List<string> Calls = new List<string>();
         internal int FindCount = -1, FindActive;
 
-        public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public WebSettings Settings { get; } = new WebSettings();

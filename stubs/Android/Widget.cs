@@ -28,8 +28,6 @@ namespace Android.Widget
             if (style != null)
                 Typeface = Typeface.Create(null, style.Contains("bold") ? style.Contains("italic") ? TypefaceStyle.BoldItalic : TypefaceStyle.Bold
                     : style.Contains("italic") ? TypefaceStyle.Italic : TypefaceStyle.Normal);
-            if (a["imeOptions"] is string ime && Enum.TryParse(ime.Replace("action", ""), true, out ImeAction action))
-                ImeOptions = action;
         }
 
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -40,7 +38,7 @@ namespace Android.Widget
             set
             {
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(_text));
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs());
             }
         }
 
@@ -51,7 +49,6 @@ namespace Android.Widget
         }
 
         public Typeface Typeface { get; private set; }
-        public ImeAction ImeOptions { get; set; }
 
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
         public event EventHandler<EditorActionEventArgs> EditorAction;
@@ -62,7 +59,7 @@ namespace Android.Widget
         // The keyboard's action key.
         internal void PressActionKey()
         {
-            EditorAction?.Invoke(this, new EditorActionEventArgs(true, ImeOptions == ImeAction.Unspecified ? ImeAction.Done : ImeOptions));
+            EditorAction?.Invoke(this, new EditorActionEventArgs());
         }
 
         internal override string Summary => Text;
@@ -71,20 +68,11 @@ namespace Android.Widget
 
         public class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(bool handled, ImeAction actionId)
-            {
-                Handled = handled;
-                ActionId = actionId;
-            }
-
-            public bool Handled { get; set; }
-            public ImeAction ActionId { get; }
         }
     }
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public EditText(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -147,7 +135,6 @@ namespace Android.Widget
         Toast(string text) { _text = text; }
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.Resources.GetString(resId));
 
         public void Show()
         {

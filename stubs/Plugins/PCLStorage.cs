@@ -7,16 +7,14 @@ using System.Threading.Tasks;
 
 namespace PCLStorage
 {
-    public enum CreationCollisionOption { GenerateUniqueName, ReplaceExisting, FailIfExists, OpenIfExists }
+    public enum CreationCollisionOption { ReplaceExisting }
 
     public interface IFile
     {
-        string Name { get; }
         string Path { get; }
         Task<Stream> OpenAsync(FileAccess fileAccess);
         Task WriteAllTextAsync(string contents);
         Task<string> ReadAllTextAsync();
-        Task DeleteAsync();
     }
 
     public interface IFolder
@@ -67,20 +65,7 @@ namespace PCLStorage
         public Task<IFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
         {
             var path = System.IO.Path.Combine(Path, desiredName);
-            if (File.Exists(path))
-            {
-                if (option == CreationCollisionOption.FailIfExists)
-                    throw new IOException("File already exists: " + path);
-                if (option == CreationCollisionOption.GenerateUniqueName)
-                {
-                    var name = System.IO.Path.GetFileNameWithoutExtension(desiredName);
-                    var extension = System.IO.Path.GetExtension(desiredName);
-                    for (var i = 2; File.Exists(path); i++)
-                        path = System.IO.Path.Combine(Path, $"{name} ({i}){extension}");
-                }
-            }
-            if (option != CreationCollisionOption.OpenIfExists || !File.Exists(path))
-                File.WriteAllText(path, string.Empty);
+            File.WriteAllText(path, string.Empty);
             return Task.FromResult<IFile>(new LocalFile(path));
         }
 
@@ -100,7 +85,6 @@ namespace PCLStorage
             Path = path;
         }
 
-        public string Name => System.IO.Path.GetFileName(Path);
         public string Path { get; }
 
         public Task<Stream> OpenAsync(FileAccess fileAccess)
@@ -116,11 +100,5 @@ namespace PCLStorage
         }
 
         public Task<string> ReadAllTextAsync() => Task.FromResult(File.ReadAllText(Path));
-
-        public Task DeleteAsync()
-        {
-            File.Delete(Path);
-            return Task.CompletedTask;
-        }
     }
 }

@@ -13,7 +13,6 @@ namespace Plugin.Settings.Abstractions
     {
         T GetValueOrDefault<T>(string key, T defaultValue);
         bool AddOrUpdateValue<T>(string key, T value);
-        void Remove(string key);
     }
 }
 
@@ -59,16 +58,6 @@ namespace Plugin.Settings
                     : Convert.ToString(value, CultureInfo.InvariantCulture);
                 File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
                 return true;
-            }
-        }
-
-        public void Remove(string key)
-        {
-            lock (Lock)
-            {
-                var values = Load();
-                if (values.Remove(key))
-                    File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
             }
         }
     }

@@ -24,13 +24,12 @@ namespace WikiServer
             public IEnumerable<Match> Images => Image.Matches(Text).Cast<Match>();
         }
 
-        readonly string _data, _host;
+        readonly string _host;
         readonly List<WikiPage> _pages;
         readonly List<string> _files;
 
         public Api(string data, string host)
         {
-            _data = data;
             _host = host;
             _pages = Directory.GetFiles(Path.Combine(data, host, "pages")).OrderBy(f => f, StringComparer.Ordinal)
                 .Select((f, i) => new WikiPage { Id = i + 1, Title = Normalize(Regex.Replace(Path.GetFileName(f), "\\.html$", "")), Text = File.ReadAllText(f) })
@@ -89,9 +88,7 @@ namespace WikiServer
             var query = new JObject();
             if (Get(q, "list") == "search")
             {
-                var search = Search(Get(q, "srsearch") ?? "");
-                query["searchinfo"] = new JObject { ["totalhits"] = search.Count };
-                query["search"] = search;
+                query["search"] = Search(Get(q, "srsearch") ?? "");
             }
             else
             {
@@ -117,12 +114,7 @@ namespace WikiServer
                         var entry = new JObject { ["pageid"] = page.Id, ["ns"] = page.Ns, ["title"] = page.Title };
                         var image = page.Images.FirstOrDefault();
                         if (prop == "pageimages" && image != null)
-                        {
-                            var src = image.Groups[2].Value;
-                            var size = PngSize(src);
-                            entry["thumbnail"] = new JObject { ["source"] = src, ["width"] = size[0], ["height"] = size[1] };
-                            entry["pageimage"] = image.Groups[1].Value.Substring("File:".Length);
-                        }
+                            entry["thumbnail"] = new JObject { ["source"] = image.Groups[2].Value };
                         if (prop == "revisions")
                             entry["revisions"] = new JArray(new JObject { ["*"] = page.Text });
                         pages[$"{page.Id}"] = entry;
@@ -141,52 +133,24 @@ namespace WikiServer
         {
             var word = new Regex("\\b" + Regex.Escape(term.TrimEnd('*')) + "\\w*", RegexOptions.IgnoreCase);
             var results = new JArray();
-            foreach (var page in _pages.Where(p => p.Ns == 0))
-            {
-                var plain = Regex.Replace(Regex.Replace(page.Text, "<[^>]+>", " "), "\\s+", " ").Trim();
-                var match = word.Match(plain);
-                if (!match.Success && !word.IsMatch(page.Title))
-                    continue;
-                var start = match.Success ? plain.LastIndexOf(' ', Math.Max(0, match.Index - 40)) + 1 : 0;
-                var window = plain.Substring(start, Math.Min(120, plain.Length - start));
-                results.Add(new JObject
-                {
-                    ["ns"] = 0,
-                    ["title"] = page.Title,
-                    ["pageid"] = page.Id,
-                    ["snippet"] = word.Replace(window, "<span class=\"searchmatch\">$0</span>")
-                });
-            }
+            foreach (var page in _pages.Where(p => p.Ns == 0 && (word.IsMatch(Regex.Replace(p.Text, "<[^>]+>", " ")) || word.IsMatch(p.Title))))
+                results.Add(new JObject { ["ns"] = 0, ["title"] = page.Title, ["pageid"] = page.Id });
             return results;
         }
 
         JObject ImagePage(string file)
         {
             var src = _pages.SelectMany(p => p.Images).First(m => m.Groups[1].Value == file).Groups[2].Value;
-            var size = PngSize(src);
             return new JObject
             {
                 ["pageid"] = FileId(file),
                 ["ns"] = 6,
                 ["title"] = Normalize(file),
-                ["imageinfo"] = new JArray(new JObject
-                {
-                    ["url"] = src,
-                    ["width"] = size[0],
-                    ["height"] = size[1],
-                    ["mime"] = "image/png"
-                })
+                ["imageinfo"] = new JArray(new JObject { ["url"] = src })
             };
         }
 
         int FileId(string file) => _pages.Count + 1 + _files.IndexOf(file);
-
-        int[] PngSize(string url)
-        {
-            var uri = new Uri(url);
-            var bytes = File.ReadAllBytes(Path.Combine(_data, uri.Host + uri.AbsolutePath));
-            return new[] { 16, 20 }.Select(i => bytes[i] << 24 | bytes[i + 1] << 16 | bytes[i + 2] << 8 | bytes[i + 3]).ToArray();
-        }
 
         WikiPage Find(string title) => title == null ? null : _pages.FirstOrDefault(p => p.Title == Normalize(title));
 

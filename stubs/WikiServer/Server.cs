@@ -123,7 +123,6 @@ namespace WikiServer
                 case ".css": return "text/css; charset=utf-8";
                 case ".js": return "application/javascript; charset=utf-8";
                 case ".png": return "image/png";
-                case ".html": return "text/html; charset=utf-8";
                 default: return "application/octet-stream";
             }
         }

@@ -22,7 +22,6 @@ namespace Dratavo.Media.Calralia.Common.Models
     public class SearchResult
     {
         public string title { get; set; }
-        public string snippet { get; set; }
     }
 
     /// <summary>
@@ -61,9 +60,6 @@ namespace Dratavo.Media.Calralia.Common.Models
     public class ImageInfo
     {
         public string url { get; set; }
-        public int width { get; set; }
-        public int height { get; set; }
-        public string mime { get; set; }
     }
 
     /// <summary>
