@@ -26,6 +26,7 @@ static class Program
         };
         var main = Assembly.LoadFrom(path).GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
         Console.Error.WriteLine("Device: launching " + main.FullName);
+        Device.Network = Environment.GetEnvironmentVariable("STUB_NETWORK") != "off";
         Device.Launch(main, args.Length > 1 ? new Intent(Intent.ActionView) { Data = Android.Net.Uri.Parse(args[1]) } : null);
         for (string line; (line = Console.ReadLine()) != null && line.Trim() != "quit";)
         {
