@@ -107,6 +107,7 @@ public class WikiTests : IDisposable
         Assert.True(FacebookConfig.DownloadConfig(cdn + Library.FacebookConfigFileName, Library.FacebookConfigFileName));
         Assert.True(FacebookConfig.GetConfig(Library.FacebookConfigFileName, out var facebook));
         Assert.Equal("fb-android-int", facebook.Android.IntId);
+        using (File.Open(Path.Combine(FileSystem.Current.LocalStorage.Path, Library.FacebookConfigFileName), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
 
         Assert.False(FacebookConfig.GetConfig("missing.json", out facebook));
         Assert.Null(facebook);

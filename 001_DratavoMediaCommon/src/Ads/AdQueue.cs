@@ -179,10 +179,15 @@ namespace Dratavo.Media.Common.Ads
 
         public void Dispose()
         {
-            // Clears listeners only; queuers keep their handlers for this object, so later results
-            // still reach it but no one hears them.
+            // Clears listeners and unsubscribes from the queuers, so later results no longer reach
+            // this object or request further ads.
             QueueCompleted = null;
             QueueFailed = null;
+            foreach (var queuer in _adQueues.Values.SelectMany(q => q))
+            {
+                queuer.AdReceived -= AdReceived;
+                queuer.AdFailed -= AdFailed;
+            }
         }
     }
 }

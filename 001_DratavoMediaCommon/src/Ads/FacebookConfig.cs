@@ -60,11 +60,11 @@ namespace Dratavo.Media.Common.Ads
                 var pclFile = pclFolder.GetFileAsync(fileName).Result;
                 var serializer = new JsonSerializer();
                 var pclStream = pclFile.OpenAsync(FileAccess.Read).Result;
-                var pclReader = new StreamReader(pclStream);
 
                 // A JSON null or missing platform keys still count as success, leaving config or
                 // Android/iOS null.
-                config = (FacebookConfigResponse)serializer.Deserialize(pclReader, typeof(FacebookConfigResponse));
+                using (var pclReader = new StreamReader(pclStream))
+                    config = (FacebookConfigResponse)serializer.Deserialize(pclReader, typeof(FacebookConfigResponse));
 
                 Logger.Info("FacebookConfig => Got facebook config from cache.");
 

@@ -59,11 +59,11 @@ namespace Dratavo.Media.Common.Ads
                 var pclFile = pclFolder.GetFileAsync(fileName).Result;
                 var serializer = new JsonSerializer();
                 var pclStream = pclFile.OpenAsync(FileAccess.Read).Result;
-                var pclReader = new StreamReader(pclStream);
 
                 // Keys absent from the JSON leave their properties null, including Android or iOS;
                 // a file holding JSON null still returns true.
-                config = (RubiconConfigResponse)serializer.Deserialize(pclReader, typeof(RubiconConfigResponse));
+                using (var pclReader = new StreamReader(pclStream))
+                    config = (RubiconConfigResponse)serializer.Deserialize(pclReader, typeof(RubiconConfigResponse));
 
                 Logger.Info("RubiconConfig => Got rubicon config from cache.");
 

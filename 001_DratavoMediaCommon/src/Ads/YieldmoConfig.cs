@@ -54,9 +54,8 @@ namespace Dratavo.Media.Common.Ads
                 var configFile = localFolder.GetFileAsync(fileName).Result;
                 var serializer = new JsonSerializer();
                 var stream = configFile.OpenAsync(FileAccess.Read).Result;
-                // The reader is never disposed here, so the file stream stays open after the read.
-                var sr = new StreamReader(stream);
-                config = (YieldmoConfigResponse)serializer.Deserialize(sr, typeof(YieldmoConfigResponse));
+                using (var sr = new StreamReader(stream))
+                    config = (YieldmoConfigResponse)serializer.Deserialize(sr, typeof(YieldmoConfigResponse));
                 Logger.Info("YieldmoConfig => Got yieldmo config from cache.");
                 return true;
             }

@@ -154,8 +154,8 @@ namespace Dratavo.Media.Common.Auth
 		}
 
 		/// <summary>
-		/// Returns false for "Success". Returns true for the two known failure statuses, after
-		/// showing an alert on the main thread. Any other status is logged and also returns false.
+		/// Returns false for "Success". Returns true for any other status; the two known failure
+		/// statuses first show an alert on the main thread.
 		/// </summary>
 		public static bool HandleSuccessResponse(string response)
 		{
@@ -191,7 +191,7 @@ namespace Dratavo.Media.Common.Auth
 				return true;
 			}
 
-			return false;
+			return true;
 		}
 
 		public static void GoToMergeUrl()
