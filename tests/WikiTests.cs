@@ -57,6 +57,8 @@ public class WikiTests : IDisposable
         Assert.True(APIHelper.GetPage("terraria", "Copper_Shortsword", out page));
         Assert.Equal("Copper Shortsword", page.title);
         Assert.Contains("<table class=\"wikitable\">", page.text.HTML);
+        Assert.True(APIHelper.GetPage("http://terraria.calralia.com/Tips_%26_Tricks", out page));
+        Assert.Equal("Tips & Tricks", page.title);
     }
 
     [Fact]

@@ -91,7 +91,7 @@ namespace Dratavo.Media.Calralia.Common
 
         public static string GetPageApiUrl(string game, string pageTitle)
 		{
-			return "http://" + game + ".calralia.com/api.php?action=parse&mobileformat=&format=json&redirects&page=" + pageTitle;
+			return "http://" + game + ".calralia.com/api.php?action=parse&mobileformat=&format=json&redirects&page=" + Uri.EscapeDataString(pageTitle);
 		}
 
         public static string GetPageUrl(string game, string pageTitle)
@@ -255,7 +255,7 @@ namespace Dratavo.Media.Calralia.Common
             {
                 using (var client = new HttpClient(new NativeMessageHandler()))
                 {
-                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&list=search&format=json&srsearch={1}", game, searchTerm+"*");
+                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&list=search&format=json&srsearch={1}", game, Uri.EscapeDataString(searchTerm+"*"));
                     var result = client.GetStringAsync(url).Result;
                     response = JsonConvert.DeserializeObject<SearchResponse>(result);
                     return true;
@@ -284,7 +284,7 @@ namespace Dratavo.Media.Calralia.Common
             {
                 using (var client = new HttpClient(new NativeMessageHandler()))
                 {
-                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&prop=pageimages&pithumbsize=200&format=json&titles={1}", game, title);
+                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&prop=pageimages&pithumbsize=200&format=json&titles={1}", game, Uri.EscapeDataString(title));
                     var result = client.GetStringAsync(url).Result;
                     response = JsonConvert.DeserializeObject<ThumbnailResponse>(result);
                         
@@ -357,7 +357,7 @@ namespace Dratavo.Media.Calralia.Common
             {
                 using (var client = new HttpClient(new NativeMessageHandler()))
                 {
-                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&format=json&generator=images&prop=imageinfo&iiprop=url|dimensions|mime&gimlimit=500&titles={1}", game, title);
+                    var url = string.Format("http://{0}.calralia.com/api.php?action=query&format=json&generator=images&prop=imageinfo&iiprop=url|dimensions|mime&gimlimit=500&titles={1}", game, Uri.EscapeDataString(title));
                     var result = client.GetStringAsync(url).Result;
                     response = JsonConvert.DeserializeObject<ImageResponse>(result);
                         
