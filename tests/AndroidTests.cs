@@ -273,7 +273,12 @@ public class AndroidTests : IDisposable
         activity.CheckPermission(new[] { "android.permission.CAMERA", "android.permission.RECORD_AUDIO" }, answers.Add);
         Assert.Contains("permission: android.permission.RECORD_AUDIO", Lines());
         Device.Deny();
-        Assert.Equal(new[] { true, true, false }, answers);
+        activity.CheckPermission(new[] { "android.permission.RECORD_AUDIO" }, answers.Add);
+        // An interrupted request (no results), then a result for a check this instance didn't ask,
+        // as after the screen is recreated.
+        activity.OnRequestPermissionsResult(1337, new string[0], new Android.Content.PM.Permission[0]);
+        activity.OnRequestPermissionsResult(1337, new[] { "android.permission.RECORD_AUDIO" }, new[] { Android.Content.PM.Permission.Granted });
+        Assert.Equal(new[] { true, true, false, false }, answers);
     }
 
     [Fact]

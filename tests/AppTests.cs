@@ -358,5 +358,6 @@ public class AppTests : IDisposable
         _wiki = new OtherWiki(_dataCopy);
 
         Assert.Contains("view atf_ad: Facebook 1234_mpu", OpenCreeper());
+        Do(() => Device.Tap("atf_ad"));
     }
 }

@@ -124,10 +124,10 @@ namespace Dratavo.Media.Common.Android
 		{
 			if (requestCode == PERMISSION_REQ_CODE)
 			{
-				var isGranted = true;
+				var isGranted = grantResults.Length > 0;
 
 				// Every permission must be granted. An empty result array, as happens when the
-				// request is interrupted, counts as granted.
+				// request is interrupted, counts as denied.
 				for (var i = 0; i < grantResults.Length; i++)
 				{
 					var res = grantResults[i];
@@ -140,10 +140,11 @@ namespace Dratavo.Media.Common.Android
 				}
 
 				// Cleared before invoking, so the callback can start a new check without hitting
-				// the "in progress" exception.
+				// the "in progress" exception. An instance recreated while the request was shown
+				// has no callback to answer.
 				var callback = _callback;
 				_callback = null;
-				callback(isGranted);
+				callback?.Invoke(isGranted);
 			}
 			else
 				base.OnRequestPermissionsResult(requestCode, permissions, grantResults);

@@ -257,7 +257,11 @@ namespace Xamarin.Facebook.Ads
 
         readonly string _placementId;
 
-        public AdView(Context context, string placementId, AdSize adSize) : base(context) { _placementId = placementId; }
+        public AdView(Context context, string placementId, AdSize adSize) : base(context)
+        {
+            _placementId = placementId;
+            Click += (sender, e) => _listener?.OnAdClicked(this);
+        }
 
         public void SetAdListener(IAdListener adListener) => _listener = adListener;
 

@@ -91,8 +91,11 @@ namespace Dratavo.Media.Common.Android.Ads
 
 		public void OnAdClicked (IAd p0)
 		{
-			Logger.Info (string.Format ("{0}: Facebook Ad clicked.", _inProgress.CombinedTag));
-			AnalyticsHelper.TrackEvent ("ads", _inProgress.CombinedTag, "clicked");
+			// A clicked ad is shown in the AdView it filled; the holder in progress, if any, is
+			// another request's.
+			var combinedTag = string.Format ("{0}-{1}", ((p0 as Xamarin.Facebook.Ads.AdView)?.Parent as AdView)?.Slot, PARTNER_TAG);
+			Logger.Info (string.Format ("{0}: Facebook Ad clicked.", combinedTag));
+			AnalyticsHelper.TrackEvent ("ads", combinedTag, "clicked");
 		}
 
 		public void OnAdLoaded (IAd p0)

@@ -54,6 +54,7 @@ namespace Dratavo.Media.Common.Android.Views
 			// empty.
 			_statTitle.Text = styles.GetString(Resource.Styleable.StatView_statTitle);
 			_statValue.Text = styles.GetString(Resource.Styleable.StatView_statValue);
+			styles.Recycle();
 		}
 
 		public string StatTitle
