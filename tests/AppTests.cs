@@ -59,6 +59,13 @@ public class AppTests : IDisposable
         return Do(() => Device.Tap("recyclerView", 1));
     }
 
+    class ToggleFavorite : Java.Lang.Object, Android.Views.IMenuItem
+    {
+        public int ItemId => Resource.Id.actionToggleFavorite;
+        public Android.Views.IMenuItem SetIcon(int iconRes) => this;
+        public Android.Views.IMenuItem SetTitle(string title) => this;
+    }
+
     static int Count(string screen, string start) => screen.Split('\n').Count(l => l.StartsWith(start));
 
     static bool Stored(string name) => File.Exists(Path.Combine(FileSystem.Current.LocalStorage.Path, name));
@@ -85,6 +92,20 @@ public class AppTests : IDisposable
         Assert.All(new[] { Library.LocalCssFileName, Library.GlobalCssFileName, Library.LocalJsFileName, Library.GlobalJsFileName }, f => Assert.True(Stored(f)));
         Assert.False(Stored(Library.LocalCssDevFileName));
         Assert.Equal("/1234/wiki.app/android", Dratavo.Media.Common.Android.Ads.AdManager.Instance.AdConfig.DfpConfig.AdUnitId);
+    }
+
+    [Fact]
+    public void Job1_Start_HomeWithoutUpsellOrOtherLinks()
+    {
+        var home = Newtonsoft.Json.JsonConvert.DeserializeObject<HomePageResponse>(File.ReadAllText(Path.Combine(_wiki.Server.DataDir, "cdn.wikiapps.example", "mobile", "wiki", "minecraft", "appconfig.json")));
+        home.Upsell = null;
+        home.OtherLinks = null;
+        NavigationActivity.HomePageResponse = home;
+
+        var screen = Start();
+        Assert.Contains("item recyclerView[2]: http://minecraft.calralia.com/images/Crafting_Table.png | Crafting Table", screen);
+        Assert.DoesNotContain("recyclerView[3]", screen);
+        Assert.DoesNotContain("intent:", Do(() => Device.Tap("upsellBanner")));
     }
 
     [Fact]
@@ -137,6 +158,7 @@ public class AppTests : IDisposable
         Assert.Contains("web heading: Creeper  css: global.css, local.css", screen);
         Assert.Contains("/global.js", screen);
         Assert.Contains("view atf_ad: DFP /1234/wiki.app/android", screen);
+        Assert.False(((Android.Webkit.WebView)Device.Find("webView")).Settings.AllowUniversalAccessFromFileURLs);
         screen = Do(() => Device.Tap("fab"));
         Assert.Contains("drawer open: end", screen);
         Assert.Contains("item tableOfContentsRecycler[1]: 1.1 - Explosion", screen);
@@ -213,6 +235,16 @@ public class AppTests : IDisposable
         Assert.Contains("toast: Page has been removed as a favorite.", screen);
         Assert.Contains("Add to Favorites (ic_action_toggle_star_outline)", screen);
         Assert.Equal(new[] { "Torch", "Redstone", "Crafting Table" }, Favorites());
+
+        // Leaving the page while the favorite is still being saved.
+        var creeper = (PageActivity)Device.CurrentActivity;
+        creeper.RunOnUiThread(() =>
+        {
+            creeper.PageFragment.OnOptionsItemSelected(new ToggleFavorite());
+            creeper.Finish();
+        });
+        Assert.Contains("toast: Page has been added as a favorite.", Do(() => Device.WaitIdle()));
+        Assert.Equal(new[] { "Torch", "Redstone", "Crafting Table", "Creeper" }, Favorites());
     }
 
     [Fact]
@@ -288,7 +320,10 @@ public class AppTests : IDisposable
     public void Job12_DrawerNavigation_SidebarLinksAndHome()
     {
         Start();
-        Device.Menu("home");
+        var home = (NavigationActivity)Device.CurrentActivity;
+        for (var i = 0; i < 10; i++)
+            home.UpdateNavigation();
+        Assert.Equal(8, Count(Do(() => Device.Menu("home")), "item navigationRecycler["));
 
         var screen = Do(() => Device.Tap("navigationRecycler", 3));
         Assert.Contains("web heading: Crafting Table", screen);

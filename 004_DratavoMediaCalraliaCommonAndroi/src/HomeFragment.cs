@@ -125,6 +125,11 @@ namespace Dratavo.Media.Calralia.Common.Android
 
 		private void OnUpsellClick(object sender, EventArgs e)
 		{
+			if (_homePageResponse.Upsell == null)
+			{
+				return;
+			}
+
 			var intent = new Intent(Intent.ActionView);
 			intent.SetData(global::Android.Net.Uri.Parse(_homePageResponse.Upsell.LinkURL));
 			this.StartActivity(intent);
@@ -136,13 +141,13 @@ namespace Dratavo.Media.Calralia.Common.Android
 			position--;
 
 			Link selectedLink;
-			if (position < _homePageResponse.PopularLinks.Count)
+			if (position < (_homePageResponse.PopularLinks?.Count ?? 0))
 			{
 				selectedLink = _homePageResponse.PopularLinks[position];
 			}
 			else
 			{
-				position -= _homePageResponse.PopularLinks.Count;
+				position -= _homePageResponse.PopularLinks?.Count ?? 0;
 				selectedLink = _homePageResponse.OtherLinks[position];
 			}
 
@@ -182,8 +187,8 @@ namespace Dratavo.Media.Calralia.Common.Android
 			/// </summary>
 			public override int GetSpanSize(int position)
 			{
-				var popularLinksCount = _homePageResponse.PopularLinks.Count;
-				var otherLinksCount = _homePageResponse.OtherLinks.Count;
+				var popularLinksCount = _homePageResponse.PopularLinks?.Count ?? 0;
+				var otherLinksCount = _homePageResponse.OtherLinks?.Count ?? 0;
 
 				// HeaderViewHolder
 				if (position == 0)
@@ -292,7 +297,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 				}
 				else
 				{
-					var index = position - _homePageResponse.PopularLinks.Count - 1; // 1 is the header
+					var index = position - (_homePageResponse.PopularLinks?.Count ?? 0) - 1; // 1 is the header
 					var linkInfo = _homePageResponse.OtherLinks[index];
 					var holder = viewHolder as OtherLinkViewHolder;
 
@@ -311,8 +316,8 @@ namespace Dratavo.Media.Calralia.Common.Android
 
 			public override int GetItemViewType(int position)
 			{
-				var popularLinksCount = _homePageResponse.PopularLinks.Count;
-				var otherLinksCount = _homePageResponse.OtherLinks.Count;
+				var popularLinksCount = _homePageResponse.PopularLinks?.Count ?? 0;
+				var otherLinksCount = _homePageResponse.OtherLinks?.Count ?? 0;
 
 				// HeaderViewHolder
 				if (position == 0)
@@ -335,8 +340,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 			{
 				get
 				{
-					// Counts the header plus whichever lists are non-null. GetItemViewType and
-					// OnBindViewHolder read Count without this null check.
+					// Counts the header plus whichever lists are non-null.
 					var total = 1;
 					if (_homePageResponse.PopularLinks != null)
 					{

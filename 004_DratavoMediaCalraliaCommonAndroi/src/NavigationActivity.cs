@@ -90,7 +90,7 @@ namespace Dratavo.Media.Calralia.Common.Android
             return base.OnOptionsItemSelected(item);
         }
 
-        void InitializePageCache()
+        void InitializePageCache(List<NavigationItem> navigationItems)
         {
             PageCache.Initialize(Library.Configuration);
 
@@ -111,7 +111,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 Title = "Recent Favorites"
             };
 
-            _navigationItems.Add(header);
+            navigationItems.Add(header);
 
             for (var i = 0; i < favorites.Count; i++)
             {
@@ -125,7 +125,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                     PageUrl = pageUrl
                 };
 
-                _navigationItems.Add(navItem);
+                navigationItems.Add(navItem);
 
                 // Stops after index 2, so at most three favorites show in the drawer. For example,
                 // 10 saved pages give header + 3 pages + "View all".
@@ -140,7 +140,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 Title = "View all favorites..."
             };
 
-            _navigationItems.Add(viewAllButton);
+            navigationItems.Add(viewAllButton);
         }
 
         void InitializeSourceDownloads()
@@ -176,7 +176,7 @@ namespace Dratavo.Media.Calralia.Common.Android
         /// section is skipped when its sidebar is null. A non-null sidebar with a null SidebarLinks
         /// would throw in the foreach.
         /// </summary>
-        void InitializeWithResponse()
+        void InitializeWithResponse(List<NavigationItem> navigationItems)
         {
             if (HomePageResponse == null)
             {
@@ -190,7 +190,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                     Title = HomePageResponse.SideBar.SidebarTitle
                 };
 
-                _navigationItems.Add(header);
+                navigationItems.Add(header);
 
                 foreach (var link in HomePageResponse.SideBar.SidebarLinks)
                 {
@@ -201,7 +201,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                         PageUrl = link.LinkURL
                     };
 
-                    _navigationItems.Add(item);
+                    navigationItems.Add(item);
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                     Title = HomePageResponse.CalraliaSideBar.SidebarTitle
                 };
 
-                _navigationItems.Add(header);
+                navigationItems.Add(header);
 
                 foreach (var link in HomePageResponse.CalraliaSideBar.SidebarLinks)
                 {
@@ -223,7 +223,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                         PageUrl = link.LinkURL
                     };
 
-                    _navigationItems.Add(item);
+                    navigationItems.Add(item);
                 }
             }
         }
@@ -277,29 +277,30 @@ namespace Dratavo.Media.Calralia.Common.Android
         }
 
         /// <summary>
-        /// Clears and refills the shared _navigationItems list on a pool thread while the current
-        /// adapter may still hold that same list. A fresh adapter is attached afterwards on the UI
-        /// thread. Order is fixed: Home header, favorites, then sidebar sections.
+        /// Fills a new list on a pool thread, then attaches it with a fresh adapter on the UI
+        /// thread, so the list the current adapter holds is never changed. Order is fixed: Home
+        /// header, favorites, then sidebar sections.
         /// </summary>
         public void UpdateNavigation()
         {
             System.Threading.ThreadPool.QueueUserWorkItem(o =>
             {
-                _navigationItems.Clear();
+                var navigationItems = new List<NavigationItem>();
 
                 var header = new NavigationHeaderItem()
                 {
                     Title = "Home"
                 };
 
-                _navigationItems.Add(header);
+                navigationItems.Add(header);
 
-                InitializePageCache();
-                InitializeWithResponse();
+                InitializePageCache(navigationItems);
+                InitializeWithResponse(navigationItems);
 
                 RunOnUiThread(() =>
                 {
-                    var adapter = new CustomAdapter(_navigationItems);
+                    _navigationItems = navigationItems;
+                    var adapter = new CustomAdapter(navigationItems);
                     adapter.ItemClick += OnNavigationItemClicked;
                     adapter.ItemLongClick += OnNavigationItemLongClicked;
                     _navigationRecycler.SetAdapter(adapter);
@@ -416,8 +417,8 @@ namespace Dratavo.Media.Calralia.Common.Android
         }
 
         /// <summary>
-        /// The adapter keeps the list reference it was given, not a copy, so changes made by
-        /// UpdateNavigation show up here as well.
+        /// The adapter keeps the list reference it was given, not a copy; UpdateNavigation gives
+        /// each new adapter a new list.
         /// </summary>
         class CustomAdapter : RecyclerView.Adapter
         {

@@ -119,7 +119,7 @@ namespace Dratavo.Media.Calralia.Common.Android
             
             System.Threading.Tasks.Task.Run(() =>
             {
-                AdManager.Instance.Initialize("http://cdn.wikihost.example/mobile/wiki/AdConfig.json");
+                AdManager.Instance.Initialize("https://cdn.wikihost.example/mobile/wiki/AdConfig.json");
             });
 
             AnalyticsHelper.Initialize(Library.Configuration.TrackingId);
@@ -240,7 +240,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                     // IsDestroyed exists only from API 17, so older devices check IsFinishing
                     // alone. CommitAllowingStateLoss allows the callback to arrive after the state
                     // has been saved.
-                    if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr2)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
                     {
                         if (!IsFinishing && !IsDestroyed)
                         {

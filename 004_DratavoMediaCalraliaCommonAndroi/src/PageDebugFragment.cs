@@ -159,7 +159,8 @@ namespace Dratavo.Media.Calralia.Common.Android
 					success = APIHelper.GetPage(_pageUrl, out _page);
 				}
 
-				if(Activity == null)
+				var activity = Activity;
+				if(activity == null)
 				{
 					return;
 				}
@@ -167,15 +168,15 @@ namespace Dratavo.Media.Calralia.Common.Android
 				if(success && _page != null)
 				{
 					_isCached = PageCache.IsPageCached(_page);
-					if(_isCached && AndroidUtils.IsNetworkAvailable(Activity))
+					if(_isCached && AndroidUtils.IsNetworkAvailable(activity))
 						PageCache.SavePage(_page);
-					Activity?.RunOnUiThread(LoadPage);
+					activity.RunOnUiThread(LoadPage);
 				}
 				else
 				{
-					Activity.RunOnUiThread(() => {
-						Toast.MakeText(PageActivity, "Page could not be loaded.", ToastLength.Short).Show();
-						PageActivity.Finish();
+					activity.RunOnUiThread(() => {
+						Toast.MakeText(activity, "Page could not be loaded.", ToastLength.Short).Show();
+						activity.Finish();
 					});
 				}
 			});
@@ -225,22 +226,23 @@ namespace Dratavo.Media.Calralia.Common.Android
 					return true;
 				}
 
+				var activity = Activity;
 				ThreadPool.QueueUserWorkItem((o) => {
 					if(_isCached)
 					{
 						// Remove from cache and update button
 						bool success = PageCache.RemovePage(_page);
 
-						Activity.RunOnUiThread(() => {
+						activity.RunOnUiThread(() => {
 							if(success)
 							{
 								_isCached = false;
-								Toast.MakeText(Activity, "Page has been removed as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Page has been removed as a favorite.", ToastLength.Short).Show();
 							}
 							else
-								Toast.MakeText(Activity, "Failed to remove page as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Failed to remove page as a favorite.", ToastLength.Short).Show();
 
-							Activity.InvalidateOptionsMenu();
+							activity.InvalidateOptionsMenu();
 						});
 					}
 					else
@@ -248,16 +250,16 @@ namespace Dratavo.Media.Calralia.Common.Android
 						// Add to cache and update button
 						bool success = PageCache.SavePage(_page);
 
-						Activity.RunOnUiThread(() => {
+						activity.RunOnUiThread(() => {
 							if(success)
 							{
 								_isCached = true;
-								Toast.MakeText(Activity, "Page has been added as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Page has been added as a favorite.", ToastLength.Short).Show();
 							}
 							else
-								Toast.MakeText(Activity, "Failed to add page as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Failed to add page as a favorite.", ToastLength.Short).Show();
 
-							Activity.InvalidateOptionsMenu();
+							activity.InvalidateOptionsMenu();
 						});
 					}
 				});

@@ -162,7 +162,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 		    _webView.Settings.DefaultTextEncodingName = "utf-8";
 		    if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
 		    {
-                _webView.Settings.AllowUniversalAccessFromFileURLs = true;
+                _webView.Settings.AllowUniversalAccessFromFileURLs = false;
 		    }
 
 			PageActivity.TableOfContentsRecycler.HasFixedSize = true;
@@ -221,28 +221,30 @@ namespace Dratavo.Media.Calralia.Common.Android
 						success = APIHelper.GetPage(_pageUrl, out _page);
 					}
 
-					if(Activity == null)
+					var activity = Activity;
+
+					if(activity == null)
 						return;
 					
 					if(success && _page != null)
 					{
 						_isCached = PageCache.IsPageCached(_page);
 
-						if(_isCached && AndroidUtils.IsNetworkAvailable(Activity))
+						if(_isCached && AndroidUtils.IsNetworkAvailable(activity))
 						{
 							PageCache.SavePage(_page);
 						}
 						
-						Activity.RunOnUiThread(() =>
+						activity.RunOnUiThread(() =>
 						{
 							LoadPage();
 						});
 					}
 					else
 					{
-						if(!AndroidUtils.IsNetworkAvailable(Activity))
+						if(!AndroidUtils.IsNetworkAvailable(activity))
 						{
-							Activity.RunOnUiThread(() =>
+							activity.RunOnUiThread(() =>
 							{
 								DisplayDisconnectedPlaceholder();
 							});
@@ -250,11 +252,11 @@ namespace Dratavo.Media.Calralia.Common.Android
 							return;
 						}
 
-						Activity.RunOnUiThread(() =>
+						activity.RunOnUiThread(() =>
 						{
-							Toast.MakeText(PageActivity, "Page could not be loaded.", ToastLength.Short).Show();
+							Toast.MakeText(activity, "Page could not be loaded.", ToastLength.Short).Show();
 						
-							PageActivity.Finish();
+							activity.Finish();
 						});
 					}
 				});
@@ -316,50 +318,52 @@ namespace Dratavo.Media.Calralia.Common.Android
 					return true;
 				}
 				
+				var activity = Activity;
+
 				ThreadPool.QueueUserWorkItem((o) =>
 				{
 					if(_isCached)
 					{
 						var success = PageCache.RemovePage(_page);
 						
-						Activity.RunOnUiThread(() =>
+						activity.RunOnUiThread(() =>
 						{
 							if(success)
 							{
 								_isCached = false;
-								Toast.MakeText(Activity, "Page has been removed as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Page has been removed as a favorite.", ToastLength.Short).Show();
 								AnalyticsHelper.TrackEvent("Favorite", "Removed", _page.title);
-								var navigationActivity = Activity as NavigationActivity;
+								var navigationActivity = activity as NavigationActivity;
 								navigationActivity.UpdateNavigation();
 							}
 							else
 							{
-								Toast.MakeText(Activity, "Failed to remove page as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Failed to remove page as a favorite.", ToastLength.Short).Show();
 							}
 
-							Activity.InvalidateOptionsMenu();
+							activity.InvalidateOptionsMenu();
 						});
 					}
 					else
 					{
 						var success = PageCache.SavePage(_page);
 						
-						Activity.RunOnUiThread(() =>
+						activity.RunOnUiThread(() =>
 						{
 							if(success)
 							{
 								_isCached = true;
-								Toast.MakeText(Activity, "Page has been added as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Page has been added as a favorite.", ToastLength.Short).Show();
 								AnalyticsHelper.TrackEvent("Favorite", "Added", _page.title);
-								var navigationActivity = Activity as NavigationActivity;
+								var navigationActivity = activity as NavigationActivity;
 								navigationActivity.UpdateNavigation();
 							}
 							else
 							{
-								Toast.MakeText(Activity, "Failed to add page as a favorite.", ToastLength.Short).Show();
+								Toast.MakeText(activity, "Failed to add page as a favorite.", ToastLength.Short).Show();
 							}
 
-							Activity.InvalidateOptionsMenu();
+							activity.InvalidateOptionsMenu();
 						});
 					}
 				});
