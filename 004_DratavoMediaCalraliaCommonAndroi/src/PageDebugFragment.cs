@@ -100,12 +100,12 @@ namespace Dratavo.Media.Calralia.Common.Android
 		{
 			View v = inflater.Inflate(Resource.Layout.FragmentPageDebug, container, false);
 
-			var customWebClient = new CustomWebChromeClient(Activity);
-			customWebClient.TableClick += OnTableClicked;
-			customWebClient.TableOfContentsScroll += OnTableOfContentsScrolled;
+			var customWebChromeClient = new CustomWebChromeClient(Activity);
+			customWebChromeClient.TableClick += OnTableClicked;
+			customWebChromeClient.TableOfContentsScroll += OnTableOfContentsScrolled;
 
 			_webView = v.FindViewById<WebView>(Resource.Id.webView);
-			_webView.SetWebChromeClient(customWebClient);
+			_webView.SetWebChromeClient(customWebChromeClient);
 			_webView.Settings.JavaScriptEnabled = true;
 			_webView.Settings.DefaultTextEncodingName = "utf-8";
 

@@ -51,7 +51,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 
 		FindInPageActionProvider _findInPageActionProvider;
 
-		NestedScrollView _nestedScrolView;
+		NestedScrollView _nestedScrollView;
 
 		View _disconnectedPlaceholder;
 
@@ -148,7 +148,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 		{
 			var view = inflater.Inflate(Resource.Layout.FragmentPage, container, false);
 			
-			_nestedScrolView = view.FindViewById<NestedScrollView>(Resource.Id.nestedScrollView);
+			_nestedScrollView = view.FindViewById<NestedScrollView>(Resource.Id.nestedScrollView);
 
 			AtfAdView = view.FindViewById<AdView>(Resource.Id.atf_ad);
 			
@@ -481,7 +481,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 			if(AtfAdView != null)
 				scaledPosition += AtfAdView.Height;
 
-			_nestedScrolView.ScrollTo(_nestedScrolView.ScrollX, scaledPosition);
+			_nestedScrollView.ScrollTo(_nestedScrollView.ScrollX, scaledPosition);
 		}
 
 		public void ShowFindInPage()

@@ -64,7 +64,7 @@ namespace Dratavo.Media.Common.Ads
             }
         }
 
-        public void IniterstitialReceived()
+        public void InterstitialReceived()
         {
             if (!_displayedFirstAd)
                 _displayedFirstAd = true;

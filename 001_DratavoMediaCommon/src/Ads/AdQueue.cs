@@ -155,7 +155,7 @@ namespace Dratavo.Media.Common.Ads
         {
             // Only interstitial results feed the session counters that limit full-screen ads.
             if (slot == INT_SLOT)
-                AdManager.GetInstance().IniterstitialReceived();
+                AdManager.GetInstance().InterstitialReceived();
             
             if (QueueCompleted != null)
             {

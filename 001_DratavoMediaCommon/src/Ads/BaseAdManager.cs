@@ -58,8 +58,8 @@ namespace Dratavo.Media.Common.Ads
 			}
 
 			// Elapsed time is measured in seconds and compared with TimeOffset.
-			double millisecondsPassed = (DateTime.Now - _startTime).TotalSeconds;
-			if (millisecondsPassed < config.TimeOffset)
+			double secondsPassed = (DateTime.Now - _startTime).TotalSeconds;
+			if (secondsPassed < config.TimeOffset)
 			{
 				Logger.Info("Interstitial will not be displayed. The initial time offset has not passed.");
 				return false;

@@ -89,16 +89,16 @@ namespace Dratavo.Media.Common.Android.Ads
 			}
 		}
 
-		public void OnAdClicked (IAd p0)
+		public void OnAdClicked (IAd ad)
 		{
 			// A clicked ad is shown in the AdView it filled; the holder in progress, if any, is
 			// another request's.
-			var combinedTag = string.Format ("{0}-{1}", ((p0 as Xamarin.Facebook.Ads.AdView)?.Parent as AdView)?.Slot, PARTNER_TAG);
+			var combinedTag = string.Format ("{0}-{1}", ((ad as Xamarin.Facebook.Ads.AdView)?.Parent as AdView)?.Slot, PARTNER_TAG);
 			Logger.Info (string.Format ("{0}: Facebook Ad clicked.", combinedTag));
 			AnalyticsHelper.TrackEvent ("ads", combinedTag, "clicked");
 		}
 
-		public void OnAdLoaded (IAd p0)
+		public void OnAdLoaded (IAd ad)
 		{
 			Logger.Info (string.Format ("{0}: Facebook Ad loaded successfully.", _inProgress.CombinedTag));
 			// The callback must run before the next item is dequeued, since it reads the current
@@ -107,14 +107,14 @@ namespace Dratavo.Media.Common.Android.Ads
 			ProcessAdQueue ();
 		}
 
-		public void OnError (IAd p0, AdError p1)
+		public void OnError (IAd ad, AdError error)
 		{
-			Logger.Info (string.Format ("{0}: Failed to load Facebook Ad. ", _inProgress.CombinedTag) + p1.ErrorMessage);
-			_inProgress.Callback (this, new AdProviderEventArgs<Xamarin.Facebook.Ads.AdView>(p1.ErrorMessage));
+			Logger.Info (string.Format ("{0}: Failed to load Facebook Ad. ", _inProgress.CombinedTag) + error.ErrorMessage);
+			_inProgress.Callback (this, new AdProviderEventArgs<Xamarin.Facebook.Ads.AdView>(error.ErrorMessage));
 			ProcessAdQueue ();
 		}
 
-		public void OnLoggingImpression (IAd p0)
+		public void OnLoggingImpression (IAd ad)
 		{
 			Logger.Info ("Facebook Ad impression occurred");
 		}

@@ -8,9 +8,9 @@ namespace Dratavo.Media.Calralia.Common.Android
 {
 	public class CustomWebViewClient : WebViewClient
 	{
-		private const string undesireable = "file:///";
-		private const string undesireable2 = "file://%23";
-		private const string undesireableImage = "file:";
+		private const string LocalLinkPrefix = "file:///";
+		private const string AnchorLinkPrefix = "file://%23";
+		private const string FileNamespacePrefix = "file:";
 		readonly Context _context;
 		readonly PageFragment _pageFragment;
 		readonly string _pageTitle;
@@ -34,37 +34,37 @@ namespace Dratavo.Media.Calralia.Common.Android
 			{
 				return true;
 			}
-			else if (url.Contains(undesireable))
+			else if (url.Contains(LocalLinkPrefix))
 			{
-				var imageName = url.Replace(undesireable, string.Empty);
-				if (imageName.ToLower().Contains(undesireableImage))
+				var pageName = url.Replace(LocalLinkPrefix, string.Empty);
+				if (pageName.ToLower().Contains(FileNamespacePrefix))
 				{
 					Logger.Info("CustomWebViewClient => Launching image gallery for page: " + url);
 
 					var intent = new Intent(_context, typeof(ImageViewerActivity));
 					intent.PutExtra("pageTitle", _pageTitle);
-					intent.PutExtra("imageName", imageName);
+					intent.PutExtra("imageName", pageName);
 					_context.StartActivity(intent);
 				}
 				else
 				{
 					Logger.Info("CustomWebViewClient => Parsing local page: " + url);
 
-					var fixedUrl = APIHelper.GetPageUrl(Configuration.Game, imageName);
+					var fixedUrl = APIHelper.GetPageUrl(Configuration.Game, pageName);
 
 					var intent = new Intent(_context, typeof(PageActivity));
 					intent.PutExtra("pageUrl", fixedUrl);
 					_context.StartActivity(intent);
 				}
 			}
-			else if (url.Contains(undesireable2))
+			else if (url.Contains(AnchorLinkPrefix))
 			{
 				// Without a page fragment there is nothing to scroll, so the WebView handles the
 				// URL itself.
 				if (_pageFragment == null)
 					return false;
 
-				var hashValue = url.Replace(undesireable2, string.Empty);
+				var hashValue = url.Replace(AnchorLinkPrefix, string.Empty);
 				if (hashValue.Contains("/"))
 				{
 					hashValue = hashValue.Replace("/", string.Empty);
