@@ -127,8 +127,6 @@ namespace Dratavo.Media.Calralia.Common
 
 		private static void ApplyCss(Page page)
 		{
-			var markup = page.text.HTML;
-
             // prepend a viewport meta tag for mobile display
             page.text.HTML = "<meta name='viewport' content='width=device-width, initial-scale=1.0, maximum-scale=1.0'>" + page.text.HTML;
 		}
@@ -177,9 +175,7 @@ namespace Dratavo.Media.Calralia.Common
 
 		private static void AddHeader(Page page)
 		{
-			var html = page.text.HTML;
-
-			page.text.HTML = "<h1 id='section_0'>" + WebUtility.HtmlEncode(page.title) + "</h1>" + html;
+			page.text.HTML = "<h1 id='section_0'>" + WebUtility.HtmlEncode(page.title) + "</h1>" + page.text.HTML;
 		}
 		#endregion
         #region GetURL

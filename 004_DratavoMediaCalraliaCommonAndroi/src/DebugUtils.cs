@@ -63,7 +63,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 int debugMode = prefs.GetInt("debugMode", 0);
 
                 // True only for value 2, not for plain debug mode.
-                return debugMode == 2;
+                return debugMode == (int)DebugMode.Ads;
             }
             catch
             {
@@ -89,7 +89,7 @@ namespace Dratavo.Media.Calralia.Common.Android
                 if (currentDebug == 0)
                 {
                     // turning debug mode on
-                    prefs.Edit().PutInt("debugMode", 1).Commit();
+                    prefs.Edit().PutInt("debugMode", (int)DebugMode.Debug).Commit();
                     Toast.MakeText(context, "Debug mode enabled.", ToastLength.Short).Show();
                 }
                 else
@@ -101,7 +101,7 @@ namespace Dratavo.Media.Calralia.Common.Android
             }
             else if (debugMode == DebugMode.Ads)
             {
-                prefs.Edit().PutInt("debugMode", 2).Commit();
+                prefs.Edit().PutInt("debugMode", (int)DebugMode.Ads).Commit();
                 Toast.MakeText(context, "Ad debug mode enabled.", ToastLength.Short).Show();
 
                 // Logged at error level so enabling this mode is recorded.

@@ -188,7 +188,6 @@ namespace Dratavo.Media.Calralia.Common.Android
 			public override int GetSpanSize(int position)
 			{
 				var popularLinksCount = _homePageResponse.PopularLinks?.Count ?? 0;
-				var otherLinksCount = _homePageResponse.OtherLinks?.Count ?? 0;
 
 				// HeaderViewHolder
 				if (position == 0)
@@ -271,7 +270,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 					if (_homePageResponse.Upsell != null && !string.IsNullOrEmpty(_homePageResponse.Upsell.ImageURL))
 					{
 						var displaySize = new Point();
-						((global::Android.App.Activity)_context).WindowManager.DefaultDisplay.GetSize(displaySize);
+						_context.WindowManager.DefaultDisplay.GetSize(displaySize);
 						// Passing the screen width and 0 for the other dimension, presumably so
 						// the height follows the image proportions.
 						holder.UpsellBanner.ResizeWithNoCachingOrStoring(displaySize.X, 0, _homePageResponse.Upsell.ImageURL);
@@ -317,7 +316,6 @@ namespace Dratavo.Media.Calralia.Common.Android
 			public override int GetItemViewType(int position)
 			{
 				var popularLinksCount = _homePageResponse.PopularLinks?.Count ?? 0;
-				var otherLinksCount = _homePageResponse.OtherLinks?.Count ?? 0;
 
 				// HeaderViewHolder
 				if (position == 0)

@@ -109,7 +109,7 @@ namespace Dratavo.Media.Calralia.Common.Android
 			_webView.Settings.JavaScriptEnabled = true;
 			_webView.Settings.DefaultTextEncodingName = "utf-8";
 
-			if((int)Build.VERSION.SdkInt >= 16)
+			if(Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
 				_webView.Settings.AllowUniversalAccessFromFileURLs = false;
 
 			WebView.SetWebContentsDebuggingEnabled(true);

@@ -28,8 +28,8 @@ namespace Dratavo.Media.Common.Android.Ads
 			var ta = context.Theme.ObtainStyledAttributes (attributes, Resource.Styleable.AdView, 0, 0);
 			try 
 			{
-				// When the layout omits the slot attribute, the value 1 is cast to the slot enum.
-				this.Slot = (AdSlot)ta.GetInt (Resource.Styleable.AdView_slot, 1);
+				// When the layout omits the slot attribute, the slot is InContent.
+				this.Slot = (AdSlot)ta.GetInt (Resource.Styleable.AdView_slot, (int)AdSlot.InContent);
 			}
 			finally 
 			{
