@@ -59,7 +59,7 @@ namespace AndroidTestRes
     }
 }
 
-// Jobs 16 to 21: 002's ads, analytics, MediaActivity, helpers and views on the Android stand-in.
+// 002's ads, analytics, MediaActivity, helpers and views on the Android stand-in.
 public class AndroidTests : IDisposable
 {
     readonly AdWiki _wiki;

@@ -13,7 +13,7 @@ using Xunit;
 using Minecraft = Dratavo.Media.Calralia.Minecraft.Android.MainActivity;
 using Terraria = Dratavo.Media.Calralia.Terraria.Android.MainActivity;
 
-// Jobs 1 to 15: each app started from its MainActivity on the Android stand-in against the wiki stand-in.
+// Each app started from its MainActivity on the Android stand-in against the wiki stand-in.
 public class AppTests : IDisposable
 {
     WikiServerFixture _wiki;
@@ -77,7 +77,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job1_Start_ShowsHomeFromConfigAndCachesIt()
+    public void Start_ShowsHomeFromConfigAndCachesIt()
     {
         var screen = Start();
 
@@ -95,7 +95,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job1_Start_HomeWithoutUpsellOrOtherLinks()
+    public void Start_HomeWithoutUpsellOrOtherLinks()
     {
         var home = Newtonsoft.Json.JsonConvert.DeserializeObject<HomePageResponse>(File.ReadAllText(Path.Combine(_wiki.Server.DataDir, "cdn.wikiapps.example", "mobile", "wiki", "minecraft", "appconfig.json")));
         home.Upsell = null;
@@ -109,7 +109,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job2_StartOffline_WithCachedHome_ShowsItAndNoConnectionDialog()
+    public void StartOffline_WithCachedHome_ShowsItAndNoConnectionDialog()
     {
         Start();
         Device.Reset();
@@ -124,7 +124,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job2_StartOffline_WithNothingCached_RetryLoadsHome()
+    public void StartOffline_WithNothingCached_RetryLoadsHome()
     {
         Device.Network = false;
 
@@ -139,7 +139,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job3_HomeLinks_WikiLinkOpensPage_OtherGoesToBrowser()
+    public void HomeLinks_WikiLinkOpensPage_OtherGoesToBrowser()
     {
         var screen = OpenCreeper();
 
@@ -151,7 +151,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job4_ReadPage_LinksWikiFilesTocScrollsAndAnchorInUrl()
+    public void ReadPage_LinksWikiFilesTocScrollsAndAnchorInUrl()
     {
         var screen = OpenCreeper();
 
@@ -174,7 +174,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job4_ReadPage_UnknownClosesAndOfflineUnsavedOffersRetry()
+    public void ReadPage_UnknownClosesAndOfflineUnsavedOffersRetry()
     {
         OpenCreeper();
 
@@ -192,7 +192,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job5_PageLinks_PageImageAnchorAndOutside()
+    public void PageLinks_PageImageAnchorAndOutside()
     {
         OpenCreeper();
 
@@ -207,7 +207,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job6_Favorites_AddListOpenOfflineAndRemove()
+    public void Favorites_AddListOpenOfflineAndRemove()
     {
         PageCache.Initialize(new Dratavo.Media.Calralia.Minecraft.Android.MinecraftConfiguration());
         PageCache.SavePage(new Page { title = "Torch", text = new PageText { HTML = "Torch" } });
@@ -248,7 +248,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job7_Share_SendsChooserWithUrlAndSubject()
+    public void Share_SendsChooserWithUrlAndSubject()
     {
         OpenCreeper();
 
@@ -259,7 +259,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job8_FindInPage_CountsMovesAndClears()
+    public void FindInPage_CountsMovesAndClears()
     {
         OpenCreeper();
 
@@ -275,7 +275,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job9_Search_ListsResultsWithThumbnailsAndOpensOne()
+    public void Search_ListsResultsWithThumbnailsAndOpensOne()
     {
         Start();
 
@@ -289,7 +289,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job10_ImageViewer_StartsAtTappedImageAndSwipes()
+    public void ImageViewer_StartsAtTappedImageAndSwipes()
     {
         Start();
         Device.Tap("recyclerView", 2);
@@ -302,7 +302,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job11_TablePopup_OpensNestsAndCloses()
+    public void TablePopup_OpensNestsAndCloses()
     {
         OpenCreeper();
         const string table = "<table class=\"wikitable\"><tr><td>Gunpowder</td></tr></table>";
@@ -317,7 +317,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job12_DrawerNavigation_SidebarLinksAndHome()
+    public void DrawerNavigation_SidebarLinksAndHome()
     {
         Start();
         var home = (NavigationActivity)Device.CurrentActivity;
@@ -341,7 +341,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job13_DebugModes_LongPressHomeThenBannerTaps()
+    public void DebugModes_LongPressHomeThenBannerTaps()
     {
         Start();
         for (var i = 0; i < 3; i++)
@@ -365,7 +365,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job14_DeepLink_OpensPageAfterHome()
+    public void DeepLink_OpensPageAfterHome()
     {
         var intent = new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse("http://minecraft.calralia.com/Redstone"));
 
@@ -376,7 +376,7 @@ public class AppTests : IDisposable
     }
 
     [Fact]
-    public void Job15_PageAd_FallsBackToFacebookWhenDfpFails()
+    public void PageAd_FallsBackToFacebookWhenDfpFails()
     {
         _dataCopy = Path.Combine(Path.GetTempPath(), "wikidata-" + Guid.NewGuid().ToString("N"));
         foreach (var file in Directory.GetFiles(_wiki.Server.DataDir, "*", SearchOption.AllDirectories))

@@ -1,4 +1,4 @@
-// An example of the ad library's jobs that the apps don't call: an ad queue whose DFP queuers take their
+// An example of what the ad library does that the apps don't call: an ad queue whose DFP queuers take their
 // priorities from the downloaded ad queue config, then the Android ad manager's interstitial check and
 // display. It runs on the Android stand-in against the wiki stand-in, started here on a free port.
 using System;
